@@ -13,11 +13,11 @@ public class WorkUnitTestMoq
     {
         var mock = new Mock<IWorkService>();
 
-        // Setup with no Returns makes Moq return a default value for the call, so GetById(3)
+        // Setup with no Returns makes Moq return a default value for the call, so Find(3)
         // yields no item and the endpoint is expected to answer NotFound.
-        mock.Setup(m => m.GetById(3));
+        mock.Setup(m => m.Find(3));
 
-        Results<Ok<Work>, NotFound> response = await WorkEndpointV2.GetWorkById(mock.Object, 3);
+        Results<Ok<Work>, NotFound> response = await WorkEndpointV2.GetWorkById(3, mock.Object);
 
         Assert.IsType<NotFound>(response.Result);
     }
@@ -93,10 +93,10 @@ public class WorkUnitTestMoq
 
         var existingWork = new Work() { Id = 1, Name = "Test Name", TimeStart = "Test TimeStart", TimeEnd = "Test TimeEnd", IsComplete = false };
 
-        mock.Setup(m => m.GetById(1))
+        mock.Setup(m => m.Find(1))
              .ReturnsAsync(existingWork);
 
-        Results<Ok<Work>, NotFound> response = await WorkEndpointV2.GetWorkById(mock.Object, 1);
+        Results<Ok<Work>, NotFound> response = await WorkEndpointV2.GetWorkById(1, mock.Object);
 
         var okResult = Assert.IsType<Ok<Work>>(response.Result);
 
@@ -110,16 +110,16 @@ public class WorkUnitTestMoq
 
         var works = new List<Work>();
 
-        // Create has no return setup; the callback records each item passed in, so the test can
+        // Add has no return setup; the callback records each item passed in, so the test can
         // check exactly one item reached the service unchanged.
-        mock.Setup(m => m.Create(It.IsAny<Work>()))
+        mock.Setup(m => m.Add(It.IsAny<Work>()))
              .Callback<Work>(a => works.Add(a));
 
         var newWork = new Work() { Id = 1, Name = "Test Name", TimeStart = "Test TimeStart", TimeEnd = "Test TimeEnd", IsComplete = false };
 
         // The cast yields null if the endpoint returns any other result type, which the NotNull
         // assert then catches.
-        Created<Work> response = await WorkEndpointV2.CreateWork(mock.Object, newWork) as Created<Work>;
+        Created<Work> response = await WorkEndpointV2.CreateWork(newWork, mock.Object) as Created<Work>;
 
         Assert.NotNull(response);
 
@@ -143,9 +143,9 @@ public class WorkUnitTestMoq
 
         var updatedWork = new Work();
 
-        // An empty Work is enough here because the test only needs GetById to find something, so
-        // the endpoint goes on to call Update.
-        mock.Setup(m => m.GetById(1)).ReturnsAsync(new Work());
+        // The stored Work carries Id 1, since PUT keeps the stored Id and copies only the four
+        // fields from the body; Find must also find something so the endpoint goes on to Update.
+        mock.Setup(m => m.Find(1)).ReturnsAsync(new Work() { Id = 1 });
 
         // The callback captures the item handed to Update; Equivalent then compares it property by
         // property with the request body.
@@ -154,7 +154,7 @@ public class WorkUnitTestMoq
 
         var work = new Work() { Id = 1, Name = "Test Name", TimeStart = "Test TimeStart", TimeEnd = "Test TimeEnd", IsComplete = false };
 
-        Results<NoContent, NotFound> response = await WorkEndpointV2.UpdateWork(mock.Object, work, 1);
+        Results<NoContent, NotFound> response = await WorkEndpointV2.UpdateWorkById(1, work, mock.Object);
 
         Assert.NotNull(response);
 
@@ -162,7 +162,7 @@ public class WorkUnitTestMoq
 
         // Each call must happen exactly once: one lookup to confirm the item exists, then one
         // update.
-        mock.Verify(m => m.GetById(1), Times.Once);
+        mock.Verify(m => m.Find(1), Times.Once);
         mock.Verify(m => m.Update(It.IsAny<Work>()), Times.Once);
     }
 
@@ -179,7 +179,7 @@ public class WorkUnitTestMoq
         // the stored item stays as it was.
         var existingWork = new Work() { Id = 2, Name = "Test Name 2", TimeStart = "Test TimeStart 2", TimeEnd = "Test TimeEnd 2", IsComplete = false };
 
-        mock.Setup(m => m.GetById(2)).ReturnsAsync(existingWork);
+        mock.Setup(m => m.Find(2)).ReturnsAsync(existingWork);
 
         mock.Setup(m => m.Update(It.IsAny<Work>()))
              .Callback<Work>(w =>
@@ -190,11 +190,11 @@ public class WorkUnitTestMoq
                  updatedWork.IsComplete = w.IsComplete;
              });
 
-        Results<Ok<Work>, NotFound> response = await WorkEndpointV2.UpdateWorkByPatch(mock.Object, updatedWork, 2) as Results<Ok<Work>, NotFound>;
+        IResult response = await WorkEndpointV2.UpdateWorkByIdWithPatch(2, updatedWork, mock.Object);
 
         Assert.NotNull(response);
 
-        Assert.IsType<Ok<Work>>(response.Result);
+        Assert.IsType<NoContent>(response);
 
         Assert.NotNull(updatedWork);
         Assert.Equal("Test Name 2", updatedWork.Name);
@@ -202,7 +202,7 @@ public class WorkUnitTestMoq
         Assert.Equal("Test TimeEnd 2", updatedWork.TimeEnd);
         Assert.False(updatedWork.IsComplete);
 
-        mock.Verify(m => m.GetById(2), Times.Once);
+        mock.Verify(m => m.Find(2), Times.Once);
         mock.Verify(m => m.Update(It.IsAny<Work>()), Times.Once);
 
     }
@@ -216,14 +216,14 @@ public class WorkUnitTestMoq
 
         var existingWork = new Work() { Id = 1, Name = "Test Name", TimeStart = "Test TimeStart", TimeEnd = "Test TimeEnd", IsComplete = false };
 
-        mock.Setup(m => m.GetById(1)).ReturnsAsync(existingWork);
+        mock.Setup(m => m.Find(1)).ReturnsAsync(existingWork);
 
         // The list starts empty, so Remove finds nothing; the real checks are the NoContent result
-        // and the single Delete call.
-        mock.Setup(m => m.Delete(It.IsAny<Work>()))
+        // and the single Remove call.
+        mock.Setup(m => m.Remove(It.IsAny<Work>()))
              .Callback<Work>(w => works.Remove(w));
 
-        Results<NoContent, NotFound> response = await WorkEndpointV2.DeleteWork(mock.Object, 1);
+        Results<NoContent, NotFound> response = await WorkEndpointV2.DeleteWorkById(1, mock.Object);
 
         Assert.NotNull(response);
 
@@ -231,8 +231,8 @@ public class WorkUnitTestMoq
         Assert.Equal(typeof(NoContent), response.Result.GetType());
 
         Assert.Empty(works);
-        mock.Verify(m => m.GetById(1), Times.Once);
-        mock.Verify(m => m.Delete(It.IsAny<Work>()), Times.Once);
+        mock.Verify(m => m.Find(1), Times.Once);
+        mock.Verify(m => m.Remove(It.IsAny<Work>()), Times.Once);
     }
 
 }
