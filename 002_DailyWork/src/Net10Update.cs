@@ -158,7 +158,7 @@ namespace DailyWork
             await db.SaveChangesAsync();
             // The Location uses work.Id, which the store fills in during SaveChangesAsync, so
             // saving must come before building the result.
-            return TypedResults.Created($"/works/{work.Id}", work);
+            return TypedResults.Created($"/works/v1/{work.Id}", work);
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace DailyWork
             await workService.Add(work);
             // The Location uses work.Id, which Add fills in when it saves, so the call must finish
             // before building the result.
-            return TypedResults.Created($"/works/{work.Id}", work);
+            return TypedResults.Created($"/works/v2/{work.Id}", work);
         }
 
         /// <summary>

@@ -65,6 +65,12 @@ public class WorkEndpointsV1Tests : IClassFixture<TestWebApplicationFactory<Prog
             }
         };
 
+    [Fact]
+    public async Task GetRootReturnsGreeting()
+    {
+        Assert.Equal("Welcome to Minimal API Project", await _httpClient.GetStringAsync("/"));
+    }
+
     [Theory]
     [MemberData(nameof(InvalidWorks))]
     public async Task PostWorkWithValidationProblems(WorkDto work, string errorMessage)
@@ -106,6 +112,8 @@ public class WorkEndpointsV1Tests : IClassFixture<TestWebApplicationFactory<Prog
                                            });
         //* Assert: Ensure the request was successful and mutated the database as expected
         Assert.Equal(expected: HttpStatusCode.Created, actual: response.StatusCode);
+        // The Location must lead back to the created work through the group's own route.
+        Assert.Equal(HttpStatusCode.OK, (await _httpClient.GetAsync(response.Headers.Location)).StatusCode);
 
         var works = await _httpClient.GetFromJsonAsync<List<Work>>("/works/v1");
         Assert.NotNull(works);

@@ -101,6 +101,8 @@ public class WorkEndpointsV2Tests : IClassFixture<TestWebApplicationFactory<Prog
                                            });
         //* Assert: Ensure the request was successful and mutated the database as expected
         Assert.Equal(expected: HttpStatusCode.Created, actual: response.StatusCode);
+        // The Location must lead back to the created work through the group's own route.
+        Assert.Equal(HttpStatusCode.OK, (await _httpClient.GetAsync(response.Headers.Location)).StatusCode);
 
         // Depends on the v2 list reading the same table the v2 post wrote to.
         var works = await _httpClient.GetFromJsonAsync<List<Work>>("/works/v2");
