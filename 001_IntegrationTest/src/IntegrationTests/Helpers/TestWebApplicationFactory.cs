@@ -32,7 +32,7 @@ public class TestWebApplicationFactory<TProgram> : WebApplicationFactory<TProgra
                 contextLifetime: ServiceLifetime.Scoped, optionsLifetime: ServiceLifetime.Scoped);
 
             // A throwaway provider built only to reset the schema before the real host starts.
-            var serviceProvider = services.BuildServiceProvider();
+            using var serviceProvider = services.BuildServiceProvider();
 
             using (var scope = serviceProvider.CreateScope())
             {
