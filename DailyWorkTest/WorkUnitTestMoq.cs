@@ -117,9 +117,7 @@ public class WorkUnitTestMoq
 
         var newWork = new Work() { Id = 1, Name = "Test Name", TimeStart = "Test TimeStart", TimeEnd = "Test TimeEnd", IsComplete = false };
 
-        // The cast yields null if the endpoint returns any other result type, which the NotNull
-        // assert then catches.
-        Created<Work> response = await WorkEndpointV2.CreateWork(newWork, mock.Object) as Created<Work>;
+        Created<Work> response = await WorkEndpointV2.CreateWork(newWork, mock.Object);
 
         Assert.NotNull(response);
 
